@@ -269,7 +269,12 @@ public class Params
 		else if (s == "#tcon_data#")
 			m_pTcon.m_b_used = true;
 		else if (s.StartsWith("#dato") && s.EndsWith("#"))
+		{
+			// Strips any "@title" so only "#datoN" is passed on.
+			int i = s.IndexOf('@');
+			if (i > 0) s = s.Substring(0, i);
 			m_pDati.push_reference(s);
+		}
 		else if (s.StartsWith("#indice") && s.EndsWith("#"))
 		{
 			// Strips the trailing '#' and any "@title" so only "#indiceN" is passed on.
