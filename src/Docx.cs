@@ -12,7 +12,7 @@ public class Docx
 		Application pWord = new Application();
 		pWord.Visible = p.m_bOleVisible;
 		Program.avanzamento(p, "Analisi di " + p.m_sModelFile);
-		Document pDoc = pWord.Documents.Open(p.m_sModelFile);
+		Document pDoc = pWord.Documents.Open(p.m_sModelFile, ReadOnly: true);
 
 		foreach (Paragraph pPar in pDoc.Paragraphs)
 			Program.push_tags(p, pPar.Range.Text);

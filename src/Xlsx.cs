@@ -13,7 +13,7 @@ public class Xlsx
 		Application pExcel = new Application();
 		pExcel.Visible = p.m_bOleVisible;
 		Program.avanzamento(p, "Analisi di " + p.m_sModelFile);
-		Workbook pBook = pExcel.Workbooks.Open(p.m_sModelFile);
+		Workbook pBook = pExcel.Workbooks.Open(p.m_sModelFile, ReadOnly: true);
 		foreach (Worksheet pSheet in pBook.Worksheets)
 			analizza_foglio(p, pSheet);
 		pBook.Close();

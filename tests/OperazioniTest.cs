@@ -27,6 +27,11 @@ public class OperazioniTest
 		return sDir;
 	}
 
+	static void modello_intatto(string sDir, string sModello)
+	{
+		Assert.Equal(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "example", sModello)), File.ReadAllBytes(Path.Combine(sDir, sModello)));
+	}
+
 	static string[][] righe(W.Table t)
 	{
 		return t.Elements<W.TableRow>().Select(r => r.Elements<W.TableCell>().Select(c => c.InnerText).ToArray()).ToArray();
@@ -54,6 +59,7 @@ public class OperazioniTest
 		string sDir = esegui("analizza_docx.ini", 0);
 		Assert.Equal(new[] { "Dato1=1", "Dato2=1", "Dato4=1", "indice1=1", "rcl:costi:1=1", "rcl:ricavi=1", "dscr_data=1", "tcon_data=1" },
 			File.ReadAllLines(Path.Combine(sDir, "riferimenti_docx.txt")));
+		modello_intatto(sDir, "modello.docx");
 	}
 
 	[Fact]
@@ -62,6 +68,7 @@ public class OperazioniTest
 		string sDir = esegui("analizza_xlsx.ini", 0);
 		Assert.Equal(new[] { "Dato3=1", "Dato5=1", "indice2=1", "rcl:ricavi=1", "dscr_data=1", "tcon_data=1" },
 			File.ReadAllLines(Path.Combine(sDir, "riferimenti_xlsx.txt")));
+		modello_intatto(sDir, "modello.xlsx");
 	}
 
 	[Fact]
@@ -69,7 +76,7 @@ public class OperazioniTest
 	{
 		string sDir = esegui("compila_docx.ini", 1);
 		Assert.Equal("Riferimento senza dati: #rcl:costi:1#", File.ReadAllText(Path.Combine(sDir, "errori_docx.txt")).Trim());
-		Assert.Equal(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "example", "modello.docx")), File.ReadAllBytes(Path.Combine(sDir, "modello.docx")));
+		modello_intatto(sDir, "modello.docx");
 
 		using (WordprocessingDocument pDoc = WordprocessingDocument.Open(Path.Combine(sDir, "compilato.docx"), false))
 		{
@@ -124,6 +131,7 @@ public class OperazioniTest
 	{
 		string sDir = esegui("compila_xlsx.ini", 1);
 		Assert.Equal("Riferimento senza dati: #dato5#", File.ReadAllText(Path.Combine(sDir, "errori_xlsx.txt")).Trim());
+		modello_intatto(sDir, "modello.xlsx");
 
 		using (SpreadsheetDocument pDoc = SpreadsheetDocument.Open(Path.Combine(sDir, "compilato.xlsx"), false))
 		{

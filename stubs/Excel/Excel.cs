@@ -26,9 +26,9 @@ namespace Microsoft.Office.Interop.Excel
 
 	public class Workbooks : List<Workbook>
 	{
-		public Workbook Open(string Filename)
+		public Workbook Open(string Filename, bool ReadOnly = false)
 		{
-			Workbook pBook = new Workbook(SpreadsheetDocument.Open(Filename, true, new OpenSettings { AutoSave = false }));
+			Workbook pBook = new Workbook(SpreadsheetDocument.Open(Filename, !ReadOnly, new OpenSettings { AutoSave = false }));
 			Add(pBook);
 			return pBook;
 		}

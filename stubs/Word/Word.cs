@@ -29,9 +29,9 @@ namespace Microsoft.Office.Interop.Word
 
 	public class Documents : List<Document>
 	{
-		public Document Open(string FileName)
+		public Document Open(string FileName, bool ReadOnly = false)
 		{
-			Document pDoc = new Document(WordprocessingDocument.Open(FileName, true, new OpenSettings { AutoSave = false }));
+			Document pDoc = new Document(WordprocessingDocument.Open(FileName, !ReadOnly, new OpenSettings { AutoSave = false }));
 			Add(pDoc);
 			return pDoc;
 		}
