@@ -19,7 +19,7 @@ public class Base
 		string lpAppName,       // points to section name
 		string lpKeyName,       // points to key name
 		string lpDefault,       // points to default string
-		string lpReturnString,  // points to destination buffer
+		StringBuilder lpReturnString,  // points to destination buffer
 		int nSize,              // size of destination buffer
 		string lpFilename       // points to initialization filename
 	);

@@ -56,7 +56,7 @@ public class Params
 
 	/// <summary>
 	/// The file is re-read from the system default code page and rewritten as a ".tmp" file that is
-	/// parsed instead; that temporary copy is deleted only on success.
+	/// parsed instead; that temporary copy is deleted once it has been read.
 	/// </summary>
 	public bool load_from_ini(string sIni)
 	{
@@ -172,8 +172,10 @@ public class Params
 
 		// Missing keys leave the strings null, not empty, so those comparisons do not catch them.
 		if (m_sModelFile == "" || m_sOutFile == "" || m_sOperation == "" ||
-			(numero_periodi == 0 && m_sOperation == "analizza_docx" && m_sOperation == "analizza_xlsx"))
+			(numero_periodi == 0 && m_sOperation != "analizza_docx" && m_sOperation != "analizza_xlsx"))
 		{
+			tx.Close();
+			Base.DeleteFile(sIni);
 			System.Windows.Forms.MessageBox.Show("Parametri insufficienti in: " + sIni, "BilX",
 				System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
 			return false;
@@ -233,6 +235,8 @@ public class Params
 			else
 				s_ret += s_string[i].ToString();
 		}
+		if (b_ref)
+			s_ret += "#" + s_mem;
 
 		return s_ret;
 	}
@@ -249,7 +253,7 @@ public class Params
 			return null;
 
 		s = s.Substring(4, s.Length - 5).Trim().ToLower();
-		if (s[0] == ':') s = s.Substring(1);
+		if (s.Length > 0 && s[0] == ':') s = s.Substring(1);
 		if (s.IndexOf(":")>0)
 			return null;
 

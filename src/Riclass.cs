@@ -54,7 +54,7 @@ public class VociRiclass
 			int x = Base.Atoi(sNum.Substring(i + 1));
 			sNum = sNum.Substring(0, i).ToLower();
 			for (i = 0; i < m_pList.Count; i++)
-				if (m_pList[i].m_sIdent == sNum && m_pList[i].m_id_voce == x)
+				if (m_pList[i].m_sIdent.ToLower() == sNum && m_pList[i].m_id_voce == x)
 					return m_pList[i];
 		}
 		return null;
@@ -107,7 +107,7 @@ public class VociRiclass
 			if (ptr.m_sIdent.ToLower() == s)
 			{
 				if(ptr.m_id_voce != x && ptr.m_id_voce != -1)
-					break;
+					continue;
 				return false;
 			}
 		}
@@ -134,7 +134,7 @@ public class VociRiclass
 			string ss = sNum.Substring(0, i);
 			int ii = Base.Atoi( sNum.Substring(i + 1) );
 
-			string[] ss2 = sValues.Split("\t".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+			string[] ss2 = sValues.Split("\t".ToCharArray());
 			// Tab-separated title, two unused fields, the title flag (0 means title row), then one
 			// value per period.
 			if (ss2.Count() != m_iPeriodi + 4)

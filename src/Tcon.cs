@@ -53,7 +53,7 @@ public class Tcon
 			if (s_key == "riga-separatore")
 			{
 				pNew.m_c_tipo = Linea.tipo.separatore;
-				pNew.m_s_testo = ss[1];
+				pNew.m_s_testo = ss.Count() > 1 ? ss[1] : "";
 				m_pLines.Add(pNew);
 			}
 			else

@@ -124,6 +124,11 @@ public class OperazioniTest
 				Assert.Equal(new[] { "300", "#,##0" }, cella(pFoglio, 0, "B4"));
 			}
 		}
+
+		// with no periods listed the data cannot be read, and nothing is filled
+		File.WriteAllLines("senza_periodi.ini", File.ReadAllLines("compila_docx.ini").Where(s => !s.StartsWith("elenco_periodi")).Select(s => s.Replace("compilato", "senza_periodi")));
+		Assert.Equal(1, Program.Main(new[] { "senza_periodi.ini" }));
+		Assert.False(File.Exists("senza_periodi.docx"));
 	}
 
 	[Fact]

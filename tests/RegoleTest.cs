@@ -23,7 +23,7 @@ public class RegoleTest
 			"elenco_periodi=01/01/2025 - 31/12/2025\t2024\n" +
 			"dato1=Ricavi\t1\t2\t1.5\t_\ndato2=Errato\t1\t2\t1\ndato3=Quota\t2\t-1\t1\t2\n" +
 			"indice1=ROE\t2\t1\t_\tB12,5\t10\nindice2=Rotazione\t1\t0\t3\t1\t2\nindice3=Errato\t1\t0\t1\t2\n" +
-			"rcl:ricavi:2=Vendite\t0\t0\t1\t5\t6\nrcl:costi:1=Costi\t0\t0\t1\t1\t2\nrcl:ricavi:1=Ricavi\t0\t0\t0\t0\t0\nrcl:ricavi=Senza numero\t0\t0\t1\t1\t2\n")));
+			"rcl:ricavi:2=Vendite\t0\t0\t1\t5\t6\nrcl:costi:1=Costi\t0\t0\t1\t1\t2\nrcl:ricavi:1=Ricavi\t0\t0\t0\t0\t0\nrcl:ricavi=Senza numero\t0\t0\t1\t1\t2\nrcl:oneri:1=Oneri\t\t\t1\t3\t4\n")));
 		return p;
 	}
 
@@ -135,6 +135,8 @@ public class RegoleTest
 		Assert.Null(p.m_pRiclass.find_next_voce("ricavi", ref iPos));
 		Assert.Equal(new[] { 5.0, 6 }, p.m_pRiclass.find_by_num("rcl:ricavi:2").m_dValori);
 		Assert.Null(p.m_pRiclass.find_by_num("ricavi"));
+		// empty unused fields keep the values in their columns
+		Assert.Equal(new[] { 3.0, 4 }, p.m_pRiclass.find_by_num("oneri:1").m_dValori);
 
 		VociRiclass pVoci = new VociRiclass();
 		Assert.True(pVoci.push_reference("rcl:utile"));
@@ -142,9 +144,13 @@ public class RegoleTest
 		Assert.True(pVoci.push_reference("rcl:costi:1"));
 		Assert.True(pVoci.push_reference("costi:2"));
 		Assert.False(pVoci.push_reference(":costi:1"));
+		Assert.False(pVoci.push_reference("costi:2"));
+		// a name with capitals is found again, not added twice
+		Assert.True(pVoci.Push("Costi:5", "C\t0\t0\t1"));
+		Assert.True(pVoci.Push("Costi:5", "C\t0\t0\t1"));
 		string sFile = file_temp("");
 		Assert.True(pVoci.write_2_file(sFile));
-		Assert.Equal(new[] { "rcl:costi:1=1", "rcl:costi:2=1", "rcl:utile=1" }, File.ReadAllLines(sFile));
+		Assert.Equal(new[] { "rcl:costi:1=1", "rcl:costi:2=1", "rcl:Costi:5=1", "rcl:utile=1" }, File.ReadAllLines(sFile));
 	}
 
 	[Fact]
@@ -179,11 +185,11 @@ public class RegoleTest
 		Assert.Equal(2, d.m_pPeriodi.Count);
 
 		Tcon t = new Tcon();
-		t.m_s_data_file = file_temp("titolo;l;Conto;Saldo;Note\nriga0;l;Cassa\nriga-separatore;Passivo\nsconosciuta;l;a;b\nriga-totale;r;Totale;300\n");
+		t.m_s_data_file = file_temp("titolo;l;Conto;Saldo;Note\nriga0;l;Cassa\nriga-separatore;Passivo\nriga-separatore\nsconosciuta;l;a;b\nriga-totale;r;Totale;300\n");
 		Assert.True(t.load());
-		Assert.Equal(new[] { 3, 3 }, new[] { t.m_iRows, t.m_iCols });
-		Assert.Equal(new[] { Tcon.Linea.tipo.titolo, Tcon.Linea.tipo.separatore, Tcon.Linea.tipo.totale }, new[] { t.m_pLines[0].m_c_tipo, t.m_pLines[1].m_c_tipo, t.m_pLines[2].m_c_tipo });
-		Assert.Equal("Passivo", t.m_pLines[1].m_s_testo);
+		Assert.Equal(new[] { 4, 3 }, new[] { t.m_iRows, t.m_iCols });
+		Assert.Equal(new[] { Tcon.Linea.tipo.titolo, Tcon.Linea.tipo.separatore, Tcon.Linea.tipo.totale }, new[] { t.m_pLines[0].m_c_tipo, t.m_pLines[1].m_c_tipo, t.m_pLines[3].m_c_tipo });
+		Assert.Equal(new[] { "Passivo", "" }, new[] { t.m_pLines[1].m_s_testo, t.m_pLines[2].m_s_testo });
 		Assert.False(File.Exists(t.m_s_data_file + ".tmp"));
 	}
 
