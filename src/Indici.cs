@@ -14,8 +14,8 @@ public class Indice
 	public categoria m_cCategoria = categoria.numero;
 	
 	public int m_iDecimali;
-	public bool m_bValoreContronto;
-	public double m_dValoreContronto;
+	public bool m_bValoreConfronto;
+	public double m_dValoreConfronto;
 	public double[] m_dValori;
 	public bool[] m_bStatoSoglia;
 
@@ -135,8 +135,8 @@ public class Indici
 			// "_" marks no comparison value.
 			if (ss[3].Trim() != "_")
 			{
-				ptr.m_bValoreContronto = true;
-				ptr.m_dValoreContronto = Base.Atodf(ss[3]);
+				ptr.m_bValoreConfronto = true;
+				ptr.m_dValoreConfronto = Base.Atodf(ss[3]);
 			}
 
 			ptr.m_dValori = new double[m_iPeriodi];

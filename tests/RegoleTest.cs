@@ -104,11 +104,11 @@ public class RegoleTest
 
 		Indice i = p.m_pIndici.find_by_num("indice1");
 		Assert.Equal(Indice.categoria.percentuale, i.m_cCategoria);
-		Assert.False(i.m_bValoreContronto);
+		Assert.False(i.m_bValoreConfronto);
 		Assert.Equal(new[] { false, true }, i.m_bStatoSoglia);
 		Assert.Equal(new[] { 12.5, 10 }, i.m_dValori);
-		Assert.True(p.m_pIndici.find_by_num(2).m_bValoreContronto);
-		Assert.Equal(3, p.m_pIndici.find_by_num(2).m_dValoreContronto);
+		Assert.True(p.m_pIndici.find_by_num(2).m_bValoreConfronto);
+		Assert.Equal(3, p.m_pIndici.find_by_num(2).m_dValoreConfronto);
 
 		// references in any of their forms, each number once, written sorted after what the file holds
 		Dati pDati = new Dati();
