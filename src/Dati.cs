@@ -41,23 +41,23 @@ public class Dati
 	/// <summary>
 	/// Accepts "#datoN#", "datoN" or "N" and registers N once. Unparsable text yields number 0.
 	/// </summary>
-	public bool push_reference(string sindice)
+	public bool push_reference(string sdato)
 	{
-		if (sindice.StartsWith("#"))
+		if (sdato.StartsWith("#"))
 		{
-			sindice = sindice.Substring(1);
+			sdato = sdato.Substring(1);
 		}
-		if (sindice.StartsWith("dato"))
+		if (sdato.StartsWith("dato"))
 		{
-			sindice = sindice.Substring(4);
+			sdato = sdato.Substring(4);
 		}
-		if (sindice.EndsWith("#"))
+		if (sdato.EndsWith("#"))
 		{
-			sindice = sindice.Substring(0, sindice.Length - 1);
+			sdato = sdato.Substring(0, sdato.Length - 1);
 		}
-		if (find_by_num(Base.Atoi(sindice)) == null)
+		if (find_by_num(Base.Atoi(sdato)) == null)
 		{
-			m_pList.Add(new Dato(Base.Atoi(sindice)));
+			m_pList.Add(new Dato(Base.Atoi(sdato)));
 		}
 		return true;
 	}

@@ -90,7 +90,7 @@ public class Dscr
 
 						int iRighe = 0;
 						int iColonne = 0;
-						string iTestoSopra = "";
+						string sTestoSopra = "";
 
 						for (j = 1; j < flds.Count(); j++)
 						{
@@ -107,17 +107,17 @@ public class Dscr
 							}
 							else
 							{
-								iTestoSopra = flds[j];
+								sTestoSopra = flds[j];
 							}
 						}
-						if (iTestoSopra != "" &&
+						if (sTestoSopra != "" &&
 							 iRighe != 0 &&
 							 iColonne != 0)
 						{
 							pPeriodo = new Periodo();
 							// m_iPos numbers only the periods accepted, in file order.
 							pPeriodo.m_iPos = iPos++;
-							pPeriodo.m_s_titolo_periodo = iTestoSopra;
+							pPeriodo.m_s_titolo_periodo = sTestoSopra;
 							pPeriodo.m_i_cols = iColonne;
 							pPeriodo.m_i_rows = iRighe;
 							// Each period adds its rows plus 2 (presumably header lines) to the
