@@ -51,7 +51,7 @@ public class Anagrafici
 					m_pNomi.Add(sName);
 					// Trailing whitespace is trimmed from the value; leading spaces after the
 					// colon are kept.
-					m_pValori.Add(s.Substring(istart+1).TrimEnd(Array.Empty<char>()));
+					m_pValori.Add(s.Substring(istart+1).TrimEnd());
 				}
 			}
 		}

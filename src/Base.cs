@@ -156,7 +156,7 @@ public class Base
 	{
 		// Widening to long keeps number*numerator from overflowing before the division; the result
 		// is truncated toward zero. A zero denominator throws.
-		return (int)((long)number * (long)numerator / (long)denominator);
+		return (int)((long)number * numerator / denominator);
 	}
 	public static int SafeMulDiv(int number, int numerator, int denominator)
 	{
@@ -164,7 +164,7 @@ public class Base
 		if (denominator != 0)
 		{
 			// Same as MulDiv, but a zero denominator yields 0 instead of throwing.
-			iRes = (int)((long)number * (long)numerator / (long)denominator);
+			iRes = (int)((long)number * numerator / denominator);
 		}
 		return iRes;
 	}
@@ -195,9 +195,9 @@ public class Base
 			// bOverwrite is ignored; the target is always overwritten.
 			File.Copy(sFrom, sTo, true);
 		}
-		catch (Exception e2)
+		catch (Exception e)
 		{
-			MessageBox.Show("Errore nella copia da " + sFrom + " a " + sTo + ": " + e2.Message, "Errore", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+			MessageBox.Show("Errore nella copia da " + sFrom + " a " + sTo + ": " + e.Message, "Errore", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			return false;
 		}
 		return true;
@@ -240,8 +240,7 @@ public class Base
 	}
 	public static StreamWriter OpenFile4Write(string sFile)
 	{
-		string sMsg = "";
-		return OpenFile4Write(sFile, out sMsg);
+		return OpenFile4Write(sFile, out _);
 	}
 	public static StreamReader OpenFile4Read(string sFile, out string sMessage)
 	{
@@ -260,8 +259,7 @@ public class Base
 	}
 	public static StreamReader OpenFile4Read(string sFile)
 	{
-		string sMsg = "";
-		return OpenFile4Read(sFile, out sMsg);
+		return OpenFile4Read(sFile, out _);
 	}
 	public static int send_msg_to_nota(int hWnd, int iMsg, int iWparam, int iId, string msg)
 	{
@@ -269,11 +267,10 @@ public class Base
 		// cbData counts the bytes in the default ANSI code page plus one for the terminator,
 		// matching the LPStr marshalling of lpData.
 		byte[] pStrByte = Encoding.Default.GetBytes(msg);
-		int iLen = pStrByte.Length;
 		Base.COPYDATASTRUCT pCD = new COPYDATASTRUCT();
 		pCD.dwData = (IntPtr)iId;
 		pCD.lpData = msg;
-		pCD.cbData = iLen + 1;
+		pCD.cbData = pStrByte.Length + 1;
 		return Base.SendMessage(hWnd, iMsg, iWparam, ref pCD);
 	}
 	public static string GetDefaultPrinter()
@@ -304,18 +301,17 @@ public class Base
 	public static uint RGB(int r, int g, int b)
 	{
 		// Packs as COLORREF 0x00BBGGRR: red goes in the low byte, so RGB(255,0,0) is 0x0000FF.
-		uint uiRes = (uint)(r+g*256+b*256*256);
-		return uiRes;
+		return (uint)(r+g*256+b*256*256);
 	}
 
 	private static int Hex(char c)
 	{
 		if (c >= '0' && c <= '9')
-			return ((int)c - (int)('0'));
+			return c - '0';
 		else if (c >= 'a' && c <= 'f')
-			return (10 + ((int)c - (int)('a')));
+			return 10 + c - 'a';
 		else if (c >= 'A' && c <= 'F')
-			return (10 + ((int)c - (int)('A')));
+			return 10 + c - 'A';
 		else
 			return 0;
 	}

@@ -78,7 +78,7 @@ public class Params
 		{
 			s = s.Trim();
 			// Blank lines, comments starting with '#' or ';' and section headers are skipped.
-			if ((s.Length) == 0 || s[0] == '#' || s[0] == ';' || s[0] == '[')
+			if (s.Length == 0 || s[0] == '#' || s[0] == ';' || s[0] == '[')
 				continue;
 
 			int p = s.IndexOf('=');
