@@ -3,7 +3,7 @@ using System.IO;
 using Xunit;
 
 /// <summary>
-/// The first commit's rules that the operations rest on, as their comments state them.
+/// The rules that the operations rest on, as their comments state them.
 /// </summary>
 public class RegoleTest
 {
