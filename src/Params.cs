@@ -170,21 +170,19 @@ public class Params
 
 		}
 
-		// Missing keys leave the strings null, not empty, so those comparisons do not catch them.
-		if (m_sModelFile == "" || m_sOutFile == "" || m_sOperation == "" ||
-			(numero_periodi == 0 && m_sOperation != "analizza_docx" && m_sOperation != "analizza_xlsx"))
-		{
-			tx.Close();
-			Base.DeleteFile(sIni);
-			System.Windows.Forms.MessageBox.Show("Parametri insufficienti in: " + sIni, "BilX",
-				System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
-			return false;
-		}
-
 		tx.Close();
 		tx.Dispose();
 
 		Base.DeleteFile(sIni);
+
+		// Missing keys leave the strings null, not empty, so those comparisons do not catch them.
+		if (m_sModelFile == "" || m_sOutFile == "" || m_sOperation == "" ||
+			(numero_periodi == 0 && m_sOperation != "analizza_docx" && m_sOperation != "analizza_xlsx"))
+		{
+			System.Windows.Forms.MessageBox.Show("Parametri insufficienti in: " + sIni, "BilX",
+				System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+			return false;
+		}
 
 		// Sorting by identifier and then number keeps equal identifiers together, in the order
 		// find_next_voce walks them.
